@@ -138,7 +138,7 @@ namespace SiteStatus
             RunStepFive();
             RunStepSix();
             // The mail template loads last, after all files have been created or deleted.
-            Strmailhtml = LoadMailTemplate();
+            Strmailhtml = (string)LoadMailTemplate();
         }
     }
 }

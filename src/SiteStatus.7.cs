@@ -111,6 +111,12 @@ namespace SiteStatus
         {
             return ((Exception)a).Message;
         }
+        internal static object GetAppBaseDirectory()
+        {
+            // The folder of SiteStatus.exe itself, not the host's: under a service host such as
+            // mono-service, Application.StartupPath and the AppDomain's base folder are the host's.
+            return Path.GetDirectoryName(typeof(SiteStatus).Assembly.Location);
+        }
         internal static object ConcatPaths(object a, object b)
         {
             return string.Concat((string)a, (string)b);
@@ -273,7 +279,7 @@ namespace SiteStatus
         }
         internal static void RunStepTwo()
         {
-            WriteDefaultConfig();
+            CreateConfig();
         }
         internal static void RunStepThree()
         {
@@ -281,7 +287,7 @@ namespace SiteStatus
         }
         internal static void RunStepFour()
         {
-            BuildLicenseReport();
+            txt();
         }
         internal static object GetSubdirectories(object a)
         {
@@ -311,7 +317,7 @@ namespace SiteStatus
         }
         internal static void RunStepSix()
         {
-            PerformTask();
+            WriteReadme();
         }
         internal static object LoadMailTemplate()
         {
