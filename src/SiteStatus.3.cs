@@ -91,19 +91,19 @@ namespace SiteStatus
             RunStepThree();
             RunStepFour();
 
-            // Marker files are cleared only when sendRecoverMsg2 is zero. Any other value leaves
-            // every marker in place.
+            // Marker files are cleared only when sendRecoverMsg2 is zero, so that no recovery mail
+            // goes out for an outage that ended while the service was stopped. Any other value
+            // leaves every marker in place.
             if (sendRecoverMsg2 == 0)
             {
                 string[] dirs = Directory.GetDirectories(AppPath);
 
                 foreach (string dir in dirs)
                 {
-                    // The marker path is built by plain string concatenation onto the folder path,
-                    // so it names a file inside each site folder only if the literal begins with a
-                    // separator character. Existing markers are deleted; missing ones are skipped.
-                    if (File.Exists(dir + "\x08ool"))
-                        File.Delete(dir + "\x08ool");
+                    // The same "bool" marker that RecordSiteIssue writes in each site folder.
+                    // Existing markers are deleted; missing ones are skipped.
+                    if (File.Exists(dir + "\\bool"))
+                        File.Delete(dir + "\\bool");
                 }
             }
 

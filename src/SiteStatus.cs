@@ -155,14 +155,13 @@ namespace SiteStatus
         #endregion
         protected override void OnStart(string[] args)
         {
-            // Presumably loads Config before it is read below; Config["interval"] and
-            // Config["adminEmail"] must exist by this point.
+            // Presumably loads Config before it is read below; the interval field and
+            // Config["adminEmail"] must be set by this point.
             RunStepOne();
             Timer timer = new Timer();
-            // Convert.ToInt16 throws on non-numeric text or values outside the Int16 range, so a
-            // bad "interval" entry stops OnStart. Values below 1 are raised to 1 minute; 5 gives 5
-            // * 60 * 1000 = 300000 ms.
-            timer.Interval = (Convert.ToInt16(Config["interval"]) < 1 ? 1 : Convert.ToInt16(Config["interval"])) * 60 * 1000;
+            // LoadConfig has checked the interval: an empty or non-numeric entry keeps the default,
+            // values below 1 are raised to 1 minute; 5 gives 5 * 60 * 1000 = 300000 ms.
+            timer.Interval = interval * 60 * 1000;
             timer.Elapsed += new ElapsedEventHandler(OnMonitorEvent);
             timer.Enabled = true;
             // Elapsed keeps firing every interval because AutoReset is true. The first check runs
@@ -300,14 +299,13 @@ namespace SiteStatus
                     sendMailInterval = Convert.ToInt32(Config["sendMailInterval"]);
                 }
             }
-            // A non-integer value is rewritten to "0" in Config, but the static field is not
-            // assigned in that case. An integer other than 0 or 1 leaves both Config and the field
-            // unchanged.
+            // A non-integer value is rewritten to "0" in Config, and the static field is then taken
+            // from it. An integer other than 0 or 1 leaves both Config and the field unchanged.
             if (string.IsNullOrEmpty(Config["sendErrorMsg"]) || !IsIntText(Config["sendErrorMsg"]))
             {
                 Config["sendErrorMsg"] = "0";
             }
-            else if (Config["sendErrorMsg"] == "0" || Config["sendErrorMsg"] == "1")
+            if (Config["sendErrorMsg"] == "0" || Config["sendErrorMsg"] == "1")
             {
                 sendErrorMsg = Convert.ToInt32(Config["sendErrorMsg"]);
             }
@@ -315,7 +313,7 @@ namespace SiteStatus
             {
                 Config["sendRecoverMsg"] = "0";
             }
-            else if (Config["sendRecoverMsg"] == "0" || Config["sendRecoverMsg"] == "1")
+            if (Config["sendRecoverMsg"] == "0" || Config["sendRecoverMsg"] == "1")
             {
                 sendRecoverMsg = Convert.ToInt32(Config["sendRecoverMsg"]);
             }
@@ -323,7 +321,7 @@ namespace SiteStatus
             {
                 Config["sendRecoverMsg2"] = "0";
             }
-            else if (Config["sendRecoverMsg2"] == "0" || Config["sendRecoverMsg2"] == "1")
+            if (Config["sendRecoverMsg2"] == "0" || Config["sendRecoverMsg2"] == "1")
             {
                 sendRecoverMsg2 = Convert.ToInt32(Config["sendRecoverMsg2"]);
             }

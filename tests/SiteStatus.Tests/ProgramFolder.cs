@@ -27,10 +27,15 @@ namespace SiteStatus.Tests
         protected ProgramFolder()
         {
             Directory.CreateDirectory(Folder);
+            Reset();
+            Smtp = SimpleSmtpServer.Start(SmtpPort);
+        }
+
+        void Reset()
+        {
             typeof(SiteStatus).TypeInitializer.Invoke(null, null);
             SiteStatus.AppPath = Folder;
             SiteStatus.app_err = Folder + "\\error.txt";
-            Smtp = SimpleSmtpServer.Start(SmtpPort);
         }
 
         public void Dispose()
@@ -75,9 +80,19 @@ namespace SiteStatus.Tests
             File.WriteAllLines(PathOf("config.ini"), config.Select(c => c.Key + "=" + c.Value));
         }
 
-        /// <summary>The start's housekeeping as OnStart runs it, over the given config.ini.</summary>
+        /// <summary>The service as the service manager starts it.</summary>
+        protected class Service : SiteStatus
+        {
+            public void Start()
+            {
+                OnStart(new string[0]);
+            }
+        }
+
+        /// <summary>The start's housekeeping as OnStart runs it, over the given config.ini, from fresh state.</summary>
         protected void Start(params string[] lines)
         {
+            Reset();
             WriteConfig(lines);
             SiteStatus.RunStepOne();
         }

@@ -6,14 +6,6 @@ namespace SiteStatus.Tests
 {
     public class StartTests : ProgramFolder
     {
-        class Service : SiteStatus
-        {
-            public void Start()
-            {
-                OnStart(new string[0]);
-            }
-        }
-
         [Fact]
         public void FirstStartWritesConfigLicenceReportMenuAndHelpIntoTheProgramFolder()
         {
