@@ -54,10 +54,9 @@ namespace SiteStatus
                 if ((int)response.StatusCode == 200)
                 {
                     // request.Address is the final URI after any automatic redirects, so a
-                    // redirect or any textual difference from the configured string, such as a
-                    // scheme or trailing slash that Uri adds, makes the check not normal even on a
-                    // 200 response.
-                    if (request.Address.ToString().Equals(url))
+                    // redirect to another address than the one requested makes the check not
+                    // normal even on a 200 response.
+                    if (request.Address.Equals(uri))
                     {
                         isNormal = true;
                         result = "网站正常:响应时间 " + ResponseTimer.ElapsedMilliseconds + "毫秒  -----  监控网站:" + url + " 服务器返回地址:" + request.Address;

@@ -38,14 +38,14 @@ namespace SiteStatus.Tests
             SiteStatus.app_err = Folder + "\\error.txt";
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Smtp.Dispose();
             Directory.Delete(Folder, true);
         }
 
         /// <summary>A free port below 32768: SendMail reads the SMTP port with Convert.ToInt16.</summary>
-        static int FreePort()
+        protected static int FreePort()
         {
             for (int port = new Random().Next(10000, 30000); ; port++)
             {

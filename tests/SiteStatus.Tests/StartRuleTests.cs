@@ -42,6 +42,7 @@ namespace SiteStatus.Tests
             Start("Vipkey=" + kind + new string('A', 64), "domain=www.example.com");
 
             Assert.False(SiteStatus.Vipkey);
+            Assert.False(File.Exists(PathOf("error.txt")));
             Assert.Contains("当前版本：免费版 SN=", Read("Vipkey.txt"));
         }
 
