@@ -214,7 +214,7 @@ namespace System.Management
             return string.Equals(name, wmiName, StringComparison.OrdinalIgnoreCase);
         }
 
-        /// <summary>The fields of each processor in /proc/cpuinfo ("name : value" lines, a blank line between processors).</summary>
+        /// <summary>The fields of each processor in /proc/cpuinfo ("name : value" lines, each processor starting at its "processor" line).</summary>
         internal static IEnumerable<Dictionary<string, string>> Processors()
         {
             Dictionary<string, string> fields = null;
