@@ -34,7 +34,7 @@ namespace SiteStatus
             // site failures.
             if (!HasNetCardStatus())
             {
-                WriteTextFile(app_err, ForwardValue("本机没有可用的网络连接，监控将在" + interval + "分钟后重试"));
+                AppendTextFile(app_err, ForwardValue("本机没有可用的网络连接，监控将在" + interval + "分钟后重试"));
                 return;
             }
 

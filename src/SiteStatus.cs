@@ -88,7 +88,7 @@ namespace SiteStatus
             {
                 // Any WMI failure is logged to app_err and reported as no usable network.
                 _IsUse = false;
-                WriteTextFile(app_err, "判断是否有可用网络连接时出错\r\n" + ex.Message);
+                AppendTextFile(app_err, "判断是否有可用网络连接时出错\r\n" + ex.Message);
             }
             #endregion
             return _IsUse;

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Runtime.InteropServices;
+using System.Threading;
 using Xunit;
 
 namespace SiteStatus.Tests
@@ -114,6 +116,26 @@ namespace SiteStatus.Tests
             SiteStatus.RunStepSeven();
             SiteStatus.RunStepSeven();
             Assert.StartsWith(host + "网站异常目前持续了", Assert.Single(Subjects()));
+        }
+
+        [DllImport("libc")]
+        static extern int unshare(int flags);
+
+        [Fact]
+        public void WithoutNetworkNoSiteIsCheckedAndTheErrorLogKeepsItsEarlierRecords()
+        {
+            Start("domain=" + host);
+            File.WriteAllText(PathOf("error.txt"), "earlier\r\n");
+            // The pass runs on a thread of its own in a new network namespace (CLONE_NEWNET, as root), where no adapter has an address.
+            int unshared = -1;
+            Thread pass = new Thread(() => { if ((unshared = unshare(0x40000000)) == 0) SiteStatus.RunStepSeven(); });
+            pass.Start();
+            pass.Join();
+
+            Assert.Equal(0, unshared);
+            Assert.StartsWith("earlier", Read("error.txt"));
+            Assert.Contains("本机没有可用的网络连接", Read("error.txt"));
+            Assert.False(Directory.Exists(PathOf(host)));
         }
 
         [Fact]
