@@ -30,6 +30,8 @@ namespace SiteStatus
         public static string[] AdminMail;
         public static string type;
         public static Stopwatch ResponseTimer;
+        // Held by the service for as long as it runs, so the garbage collector cannot end the checks.
+        private Timer timer;
         private System.ComponentModel.IContainer components;
         protected override void Dispose(bool disposing)
         {
@@ -158,7 +160,7 @@ namespace SiteStatus
             // Presumably loads Config before it is read below; the interval field and
             // Config["adminEmail"] must be set by this point.
             RunStepOne();
-            Timer timer = new Timer();
+            timer = new Timer();
             // LoadConfig has checked the interval: an empty or non-numeric entry keeps the default,
             // values below 1 are raised to 1 minute; 5 gives 5 * 60 * 1000 = 300000 ms.
             timer.Interval = interval * 60 * 1000;
