@@ -72,10 +72,16 @@ namespace SiteStatus
                     isNormal = false;
                     result = "网站异常:响应时间 " + ResponseTimer.Elapsed + "毫秒\r\n监测到 " + url + " 出现异常\r\n具体异常：" + (int)response.StatusCode + " " + response.StatusDescription + "\r\n监控网站:" + url + "  服务器返回地址:" + request.Address;
                 }
-                // The response is closed only on the success path. Exceptions skip this line.
+                // A response that did not throw is closed here; the one that an error status throws
+                // with is closed in the catch below.
                 response.Close();
             }
             catch (Exception ex) {
+                WebException webError = ex as WebException;
+                if (webError != null && webError.Response != null)
+                {
+                    webError.Response.Close();
+                }
 
                 // Only an exception message that exactly equals this fixed text gets the hint
                 // about raising the timeout setting. Every other failure, including a non-success
