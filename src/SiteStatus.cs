@@ -185,10 +185,10 @@ namespace SiteStatus
                     j++;
                     continue;
                 }
-                // Only the text between the first and second '=' is kept as the value, so "a=b=c"
-                // stores "b". Config.Add throws on a key that appears twice, and Config must
-                // already be constructed before this runs.
-                Config.Add(m.Split('=')[0].Trim(), m.Split('=')[1].Trim());
+                // Everything after the first '=' is the value, so "a=b=c" stores "b=c". Config.Add
+                // throws on a key that appears twice, and Config must already be constructed before
+                // this runs.
+                Config.Add(m.Split('=')[0].Trim(), m.Substring(m.IndexOf("=") + 1).Trim());
                 j++;
             }
             // Defaults below are added only for missing keys; keys that are present but empty are
