@@ -70,7 +70,7 @@ namespace SiteStatus
                 else
                 {
                     isNormal = false;
-                    result = "网站异常:响应时间 " + ResponseTimer.Elapsed + "毫秒\r\n监测到 " + url + " 出现异常\r\n具体异常：" + (int)response.StatusCode + " " + response.StatusDescription + "\r\n监控网站:" + url + "  服务器返回地址:" + request.Address;
+                    result = "网站异常:响应时间 " + ResponseTimer.ElapsedMilliseconds + "毫秒\r\n监测到 " + url + " 出现异常\r\n具体异常：" + (int)response.StatusCode + " " + response.StatusDescription + "\r\n监控网站:" + url + "  服务器返回地址:" + request.Address;
                 }
                 // A response that did not throw is closed here; the one that an error status throws
                 // with is closed in the catch below.
@@ -206,7 +206,12 @@ namespace SiteStatus
                     // The SMTP timeout is 6000 ms, which is six seconds.
                     smtp.Timeout = 6000;
 
-                    smtp.Send(smg);
+                    // Both are disposed once the mail has been sent or has failed.
+                    using (smg)
+                    using (smtp)
+                    {
+                        smtp.Send(smg);
+                    }
                 }
             }
             catch (SmtpException smtpe)
@@ -238,10 +243,10 @@ namespace SiteStatus
         public static bool mail(string str)
         {
             if (isNull(str)) return false;
-            // Requires alphanumeric runs optionally joined by '_', '|' or '.', an alphanumeric
-            // last character before '@', and dot-separated domain labels that may contain one
-            // hyphen each, ending in at least two letters.
-            string pattern = @"^([a-z0-9A-Z]+[_|\.]?)+[a-z0-9A-Z]@([a-z0-9A-Z]+(-[a-z0-9A-Z]+)?\.)+[a-zA-Z]{2,}$";
+            // Requires alphanumeric runs optionally joined by '_', '|', '.', '-' or '+', an
+            // alphanumeric last character before '@', and dot-separated domain labels that may
+            // contain one hyphen each, ending in at least two letters.
+            string pattern = @"^([a-z0-9A-Z]+[_|\.\-+]?)+[a-z0-9A-Z]@([a-z0-9A-Z]+(-[a-z0-9A-Z]+)?\.)+[a-zA-Z]{2,}$";
             return Regex.IsMatch(str, pattern);
         }
 
