@@ -121,6 +121,7 @@ namespace SiteStatus
                     // site's record folder survives.
                     if (name == "config.ini"
                         || name == "软件介绍.txt"
+                        || name == "软件说明.txt"
                         || name == "Vipkey.txt"
                         || name == "error.txt"
                         || name == "丿玩网站异常监控.bat"

@@ -44,6 +44,8 @@ namespace SiteStatus
             AppendTextLine(builder, "");
             AppendTextLine(builder, ":cl");
             AppendTextLine(builder, "echo.");
+            // set /p leaves c as it was when Enter is pressed alone, so it is emptied first.
+            AppendTextLine(builder, "set c=");
             AppendTextLine(builder, "          set /p c=           请选择要进行的操作，输入 1-8 对应的数字，然后按回车: ");
             // Keeps only the first typed character, so "12" counts as "1" and "9x" counts as "9".
             // The empty-check comes first so the substring is only taken when the user typed
