@@ -164,10 +164,6 @@ namespace SiteStatus
         {
             return ((ManagementBaseObject)a).GetPropertyValue((string)b);
         }
-        internal static void RunStepOne()
-        {
-            CleanupInstallFiles();
-        }
         internal static short ToShort(object a)
         {
             // A null string gives 0. Text outside -32768..32767 throws OverflowException, and
@@ -277,18 +273,6 @@ namespace SiteStatus
         {
             return File.Exists((string)a);
         }
-        internal static void RunStepTwo()
-        {
-            CreateConfig();
-        }
-        internal static void RunStepThree()
-        {
-            LoadConfig();
-        }
-        internal static void RunStepFour()
-        {
-            txt();
-        }
         internal static object GetSubdirectories(object a)
         {
             // Returns full paths; only direct children are listed, not deeper levels.
@@ -310,14 +294,6 @@ namespace SiteStatus
         internal static bool IsStringNotEqual(object a, object b)
         {
             return (string)a != (string)b;
-        }
-        internal static void RunStepFive()
-        {
-            WriteMenuBatchFile();
-        }
-        internal static void RunStepSix()
-        {
-            WriteReadme();
         }
         internal static object LoadMailTemplate()
         {
@@ -346,10 +322,6 @@ namespace SiteStatus
         {
             // An argument that the format string does not reference is simply ignored.
             return string.Format((string)a, b, c, d);
-        }
-        internal static void RunStepSeven()
-        {
-            CheckSites();
         }
         internal static bool HasNetCardStatus()
         {

@@ -21,14 +21,14 @@ namespace SiteStatus
 
         private static void OnMonitorEvent(object sender, object e)
         {
-            RunStepSeven();
+            CheckSites();
         }
 
 
         /// <summary>
         /// 监控
         /// </summary>
-        private static void CheckSites()
+        internal static void CheckSites()
         {
             // Without a network connection no site is checked, so a local outage is not counted as
             // site failures.

@@ -76,20 +76,20 @@ namespace SiteStatus
         }
 
         /// <summary>
-        /// Startup housekeeping in a fixed order: create config if needed, run the setup steps,
-        /// clear markers, prune files, then load the template.
+        /// Startup housekeeping in a fixed order: create config if needed, load it, write the
+        /// Vipkey report, clear markers, prune files, then load the template.
         /// </summary>
-        private static void CleanupInstallFiles()
+        internal static void CleanupInstallFiles()
         {
-            // RunStepTwo runs only when config.ini is absent, so an existing configuration is
-            // never passed through that step.
+            // CreateConfig runs only when config.ini is absent, so an existing configuration is
+            // never overwritten.
             if (!File.Exists(AppPath + "\\config.ini"))
-                RunStepTwo();
+                CreateConfig();
 
-            // Steps three and four run before the cleanup on every start, whether or not
+            // LoadConfig and txt run before the cleanup on every start, whether or not
             // config.ini existed.
-            RunStepThree();
-            RunStepFour();
+            LoadConfig();
+            txt();
 
             // Marker files are cleared only when sendRecoverMsg2 is zero, so that no recovery mail
             // goes out for an outage that ended while the service was stopped. Any other value
@@ -134,10 +134,10 @@ namespace SiteStatus
                 }
             }
 
-            // Steps five and six run after the cleanup. Anything they write to the top folder is
-            // not removed by this pass.
-            RunStepFive();
-            RunStepSix();
+            // The menu batch file and the help text are written after the cleanup, so this pass
+            // does not remove them.
+            WriteMenuBatchFile();
+            WriteReadme();
             // The mail template loads last, after all files have been created or deleted.
             Strmailhtml = (string)LoadMailTemplate();
         }

@@ -157,9 +157,9 @@ namespace SiteStatus
         #endregion
         protected override void OnStart(string[] args)
         {
-            // Presumably loads Config before it is read below; the interval field and
-            // Config["adminEmail"] must be set by this point.
-            RunStepOne();
+            // Loads Config before it is read below; the interval field and Config["adminEmail"]
+            // must be set by this point.
+            CleanupInstallFiles();
             timer = new Timer();
             // LoadConfig has checked the interval: an empty or non-numeric entry keeps the default,
             // values below 1 are raised to 1 minute; 5 gives 5 * 60 * 1000 = 300000 ms.

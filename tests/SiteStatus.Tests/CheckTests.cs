@@ -7,7 +7,7 @@ using Xunit;
 
 namespace SiteStatus.Tests
 {
-    /// <summary>The checks as the timer runs them (RunStepSeven), against a site on this machine.</summary>
+    /// <summary>The checks as the timer runs them (CheckSites), against a site on this machine.</summary>
     public class CheckTests : ProgramFolder
     {
         readonly HttpListener site = new HttpListener();
@@ -64,7 +64,7 @@ namespace SiteStatus.Tests
             status = answer;
             Start("domain=" + host);
 
-            SiteStatus.RunStepSeven();
+            SiteStatus.CheckSites();
 
             Assert.Contains(logged, Read(host + "/" + DateTime.Now.ToString("yyyy-MM-dd") + "/监控记录.txt"));
             Assert.Empty(Smtp.ReceivedEmail);
@@ -76,25 +76,25 @@ namespace SiteStatus.Tests
             string outages = DateTime.Now.ToString("yyyy-MM-dd") + "/异常记录.txt";
             Start("domain=" + host, "errors=2");
             status = 500;
-            SiteStatus.RunStepSeven();
+            SiteStatus.CheckSites();
             status = 200;
-            SiteStatus.RunStepSeven();
+            SiteStatus.CheckSites();
             Assert.False(File.Exists(Site("errors.txt")));
 
             status = 500;
-            SiteStatus.RunStepSeven();
-            SiteStatus.RunStepSeven();
+            SiteStatus.CheckSites();
+            SiteStatus.CheckSites();
             Assert.Equal("2", File.ReadAllText(Site("errors.txt")));
             Assert.Empty(Smtp.ReceivedEmail);
             Assert.False(File.Exists(Site(outages)));
 
-            SiteStatus.RunStepSeven();
+            SiteStatus.CheckSites();
             Assert.Equal(new[] { "监测到 " + host + " 出现异常" }, Subjects());
             Assert.True(File.Exists(Site("bool")));
             Assert.Contains("具体异常", File.ReadAllText(Site(outages)));
 
             status = 200;
-            SiteStatus.RunStepSeven();
+            SiteStatus.CheckSites();
             Assert.Equal(2, Subjects().Length);
             Assert.Contains("监测到 " + host + " 的异常已消除", Subjects());
             Assert.Contains("异常已消除", File.ReadAllText(Site(outages)));
@@ -109,12 +109,12 @@ namespace SiteStatus.Tests
             File.WriteAllText(Site("bool"), "");
             status = 500;
 
-            SiteStatus.RunStepSeven();
+            SiteStatus.CheckSites();
             Assert.Empty(Smtp.ReceivedEmail);
 
             File.SetLastWriteTime(Site("bool"), DateTime.Now.AddMinutes(-10));
-            SiteStatus.RunStepSeven();
-            SiteStatus.RunStepSeven();
+            SiteStatus.CheckSites();
+            SiteStatus.CheckSites();
             Assert.StartsWith(host + "网站异常目前持续了", Assert.Single(Subjects()));
         }
 
@@ -128,7 +128,7 @@ namespace SiteStatus.Tests
             File.WriteAllText(PathOf("error.txt"), "earlier\r\n");
             // The pass runs on a thread of its own in a new network namespace (CLONE_NEWNET, as root), where no adapter has an address.
             int unshared = -1;
-            Thread pass = new Thread(() => { if ((unshared = unshare(0x40000000)) == 0) SiteStatus.RunStepSeven(); });
+            Thread pass = new Thread(() => { if ((unshared = unshare(0x40000000)) == 0) SiteStatus.CheckSites(); });
             pass.Start();
             pass.Join();
 
@@ -143,7 +143,7 @@ namespace SiteStatus.Tests
         {
             Start("domain=" + host + "|127.0.0.1:1");
 
-            SiteStatus.RunStepSeven();
+            SiteStatus.CheckSites();
 
             Assert.True(Directory.Exists(PathOf(host)));
             Assert.False(Directory.Exists(PathOf("127.0.0.1:1")));

@@ -94,7 +94,7 @@ namespace SiteStatus.Tests
         {
             Reset();
             WriteConfig(lines);
-            SiteStatus.RunStepOne();
+            SiteStatus.CleanupInstallFiles();
         }
 
         protected string PathOf(string name)

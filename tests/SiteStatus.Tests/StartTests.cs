@@ -9,7 +9,7 @@ namespace SiteStatus.Tests
         [Fact]
         public void FirstStartWritesConfigLicenceReportMenuAndHelpIntoTheProgramFolder()
         {
-            SiteStatus.RunStepOne();
+            SiteStatus.CleanupInstallFiles();
 
             string config = Read("config.ini");
             foreach (string key in new[] { "interval", "errors", "timeout", "identifier", "adminEmail", "smtpEmail", "sendErrorMsg", "sendRecoverMsg", "sendRecoverMsg2", "sendMailInterval", "domain", "Vipkey", "autoClear" })
