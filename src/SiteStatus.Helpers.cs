@@ -32,7 +32,7 @@ namespace SiteStatus
             // The template is loaded once here, while the type is initialising. An exception
             // thrown inside it would surface as TypeInitializationException on first use of the
             // class.
-            Strmailhtml = (string)LoadMailTemplate();
+            Strmailhtml = BuildMailHtml();
             Connections = null;
             // Starts empty; the default fields below are the values used until the configuration
             // is read.
@@ -121,10 +121,6 @@ namespace SiteStatus
         {
             return string.Concat((string)a, (string)b);
         }
-        internal static object ForwardValue(object a)
-        {
-            return FormatLogEntry(a);
-        }
         internal static void WriteTextFile(object a, object b)
         {
             File.WriteAllText((string)a, (string)b);
@@ -187,10 +183,6 @@ namespace SiteStatus
         {
             ((System.Timers.Timer)a).AutoReset = b;
         }
-        internal static void SendMailMessage(object a, object b, object c, object d)
-        {
-            SendMail((string)a, (string)b, (string)c, (string)d);
-        }
         internal static object ReadFileLines(object a)
         {
             return File.ReadAllLines((string)a);
@@ -219,10 +211,6 @@ namespace SiteStatus
             // Compares string values ordinally. Two nulls count as equal.
             return (string)a == (string)b;
         }
-        internal static bool IsIntText(object a)
-        {
-            return isInt((string)a);
-        }
         internal static int ToInt(object a)
         {
             // A null string gives 0. Text that is not an integer throws FormatException.
@@ -247,10 +235,6 @@ namespace SiteStatus
         internal static object ToUpperText(object a)
         {
             return ((string)a).ToUpper();
-        }
-        internal static object ForwardObject(object a)
-        {
-            return GetHostFromUrl(a);
         }
         internal static object AppendTextLine(object a, object b)
         {
@@ -295,10 +279,6 @@ namespace SiteStatus
         {
             return (string)a != (string)b;
         }
-        internal static object LoadMailTemplate()
-        {
-            return BuildMailHtml();
-        }
         internal static object GetDefaultEncoding()
         {
             // This is the system's ANSI code page, so the file's bytes depend on the machine's
@@ -323,18 +303,10 @@ namespace SiteStatus
             // An argument that the format string does not reference is simply ignored.
             return string.Format((string)a, b, c, d);
         }
-        internal static bool HasNetCardStatus()
-        {
-            return GetNetCardStatus();
-        }
         internal static object ConcatObjects(object a, object b, object c)
         {
             // Null arguments become empty strings.
             return string.Concat(a, b, c);
-        }
-        internal static void ProcessItem(object a)
-        {
-            RecordSiteIssue(a);
         }
         internal static DateTime ParseDateTime(object a)
         {
@@ -367,10 +339,6 @@ namespace SiteStatus
         internal static DateTime GetFileCreationTime(object a)
         {
             return File.GetCreationTime((string)a);
-        }
-        internal static object GetTimeSpanText(object a, object b, int type)
-        {
-            return Time_Time((string)a, (string)b, type);
         }
         internal static FileAttributes GetFileAttributesOf(object a)
         {

@@ -32,9 +32,9 @@ namespace SiteStatus
         {
             // Without a network connection no site is checked, so a local outage is not counted as
             // site failures.
-            if (!HasNetCardStatus())
+            if (!GetNetCardStatus())
             {
-                AppendTextFile(app_err, ForwardValue("本机没有可用的网络连接，监控将在" + interval + "分钟后重试"));
+                AppendTextFile(app_err, FormatLogEntry("本机没有可用的网络连接，监控将在" + interval + "分钟后重试"));
                 return;
             }
 
@@ -53,12 +53,12 @@ namespace SiteStatus
                 // non-empty entry is processed.
                 if (Vipkey)
                 {
-                    ProcessItem(s);
+                    RecordSiteIssue(s);
                 }
                 else if (i == 0)
                 {
                     i++;
-                    ProcessItem(s);
+                    RecordSiteIssue(s);
                 }
             }
         }
@@ -67,7 +67,7 @@ namespace SiteStatus
         /// 监测时间差
         /// </summary>
         /// <returns></returns>
-        public static string Time_Time(string oldtime, string newtime, int type)
+        public static string GetTimeSpanText(string oldtime, string newtime, int type)
         {
             // Type 3 gives FloorValue of the total minutes and type 7 of the total hours. For
             // example, a 2h30m span with type 3 works on 150 minutes. Other nonzero types return
@@ -115,7 +115,7 @@ namespace SiteStatus
             // and its last write time is the last alert mail. errors.txt counts consecutive
             // failures before that.
             string logname; string sitePath; string log; string filePath; string fileName; string bool_path; string tag; string errMsg; string errorcount;
-            logname = (string)ForwardObject(url);
+            logname = GetHostFromUrl(url);
             sitePath = AppPath + "\\" + logname + "\\";
             filePath = sitePath + "\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\";
             try
@@ -131,7 +131,7 @@ namespace SiteStatus
             }
             catch (Exception ee)
             {
-                AppendTextFile(app_err, ForwardValue("软件异常001:为网站 " + url + " 创建文件夹时失败。" + GetExceptionMessage(ee).ToString()));
+                AppendTextFile(app_err, FormatLogEntry("软件异常001:为网站 " + url + " 创建文件夹时失败。" + GetExceptionMessage(ee).ToString()));
                 return;
             }
             fileName = filePath + "/异常记录.txt";
@@ -151,7 +151,7 @@ namespace SiteStatus
                 string lastTime = GetFileLastWriteTime(bool_path).ToString("yyyy-MM-dd HH:mm:ss");
                 string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 string startTime = GetFileCreationTime(bool_path).ToString("yyyy-MM-dd HH:mm:ss");
-                errMsg = (string)ForwardValue("\r\n" + url + " 发生于 " + startTime + " 的异常尚未恢复\r\n目前异常持续了 " + GetTimeSpanText(startTime, time, 0));
+                errMsg = FormatLogEntry("\r\n" + url + " 发生于 " + startTime + " 的异常尚未恢复\r\n目前异常持续了 " + GetTimeSpanText(startTime, time, 0));
                 // These replacements turn the log text into HTML line breaks for the mail body.
                 errMsg = errMsg.Replace("++", "<br/>");
                 errMsg = errMsg.Replace("\r\n", "<br/>") + "<br/><br/><br/>";
@@ -178,18 +178,18 @@ namespace SiteStatus
                         }
                         catch (Exception ex)
                         {
-                            AppendTextFile(app_err, ForwardValue("监测网站 " + url + "|时出现软件异常6:" + GetExceptionMessage(ex).ToString()));
+                            AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常6:" + GetExceptionMessage(ex).ToString()));
                         }
 
                         if (sendErrorMsg == 1)
                         {
                             try
                             {
-                                SendMailMessage(errMsg, Config["adminEmail"], logname + "网站异常目前持续了" + GetTimeSpanText(startTime, time, 0), logname);
+                                SendMail(errMsg, Config["adminEmail"], logname + "网站异常目前持续了" + GetTimeSpanText(startTime, time, 0), logname);
                             }
                             catch (Exception ex)
                             {
-                                AppendTextFile(app_err, ForwardValue("监测网站 " + url + "|时出现软件异常1:" + GetExceptionMessage(ex).ToString()));
+                                AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常1:" + GetExceptionMessage(ex).ToString()));
                             }
                         }
                     }
@@ -206,7 +206,7 @@ namespace SiteStatus
                     else
                     {
                         string time1 = (string)ReadTextFile(errorcount);
-                        if (IsIntText(time1))
+                        if (isInt(time1))
                         {
                             // Content that is not an integer leaves the counter unchanged.
                             if (ToShort(time1) < errors)
@@ -221,11 +221,11 @@ namespace SiteStatus
                                 {
                                     try
                                     {
-                                        SendMailMessage(tag.Replace("\r\n", "<br/>").Replace("++", "<br/>"), Config["adminEmail"], "监测到 " + logname + " 出现异常", logname);
+                                        SendMail(tag.Replace("\r\n", "<br/>").Replace("++", "<br/>"), Config["adminEmail"], "监测到 " + logname + " 出现异常", logname);
                                     }
                                     catch (Exception ex)
                                     {
-                                        AppendTextFile(app_err, ForwardValue("监测网站 " + url + "|时出现软件异常2:" + ex.ToString()));
+                                        AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常2:" + ex.ToString()));
                                     }
                                 }
 
@@ -240,7 +240,7 @@ namespace SiteStatus
                                 }
                                 catch (Exception ex)
                                 {
-                                    AppendTextFile(app_err, ForwardValue("监测网站 " + url + "|时出现软件异常8:" + GetExceptionMessage(ex).ToString()));
+                                    AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常8:" + GetExceptionMessage(ex).ToString()));
                                 }
                             }
                         }
@@ -264,7 +264,7 @@ namespace SiteStatus
 
             string nowTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             string beginTime = GetFileCreationTime(bool_path).ToString("yyyy-MM-dd HH:mm:ss");
-            string recoverMsg = (string)ForwardValue(beginTime + " 监测到的 " + url + " 异常已消除\r\n本次异常持续了 " + GetTimeSpanText(beginTime, nowTime, 0));
+            string recoverMsg = FormatLogEntry(beginTime + " 监测到的 " + url + " 异常已消除\r\n本次异常持续了 " + GetTimeSpanText(beginTime, nowTime, 0));
             string lastError = (string)ReadTextFile(bool_path);
             lastError = recoverMsg + "\r\n异常消除前，监测到的最后一次异常状态如下：\r\n" + lastError;
 
@@ -274,13 +274,13 @@ namespace SiteStatus
                 {
                     if (sendRecoverMsg == 1)
                     {
-                        SendMailMessage(lastError.Replace("\r\n", "<br/>").Replace("++", "<br/>"), Config["adminEmail"], "监测到 " + logname + " 的异常已消除", logname);
+                        SendMail(lastError.Replace("\r\n", "<br/>").Replace("++", "<br/>"), Config["adminEmail"], "监测到 " + logname + " 的异常已消除", logname);
                     }
                 }
             }
             catch (Exception ex)
             {
-                AppendTextFile(app_err, ForwardValue("监测网站 " + url + "|时出现软件异常3:" + GetExceptionMessage(ex).ToString()));
+                AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常3:" + GetExceptionMessage(ex).ToString()));
             }
 
             try
@@ -296,7 +296,7 @@ namespace SiteStatus
             }
             catch (Exception ey)
             {
-                AppendTextFile(app_err, ForwardValue("监测网站 " + url + "|时出现软件异常9:" + GetExceptionMessage(ey).ToString()));
+                AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常9:" + GetExceptionMessage(ey).ToString()));
                 return;
             }
         }

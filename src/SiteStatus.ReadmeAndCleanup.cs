@@ -139,7 +139,7 @@ namespace SiteStatus
             WriteMenuBatchFile();
             WriteReadme();
             // The mail template loads last, after all files have been created or deleted.
-            Strmailhtml = (string)LoadMailTemplate();
+            Strmailhtml = BuildMailHtml();
         }
     }
 }

@@ -169,7 +169,7 @@ namespace SiteStatus
             // Elapsed keeps firing every interval because AutoReset is true. The first check runs
             // one full interval after start.
             timer.AutoReset = true;
-            SendMailMessage("丿玩异常监控启动成功测试邮件", Config["adminEmail"], "丿玩异常监控启动成功测试邮件", "每次启动均发送一次");
+            SendMail("丿玩异常监控启动成功测试邮件", Config["adminEmail"], "丿玩异常监控启动成功测试邮件", "每次启动均发送一次");
         }
         static void LoadConfig()
         {
@@ -253,7 +253,7 @@ namespace SiteStatus
             }
             // Non-integer text leaves errors at its current value. Integers below 1 are raised to
             // 1.
-            if (IsIntText(Config["errors"]))
+            if (isInt(Config["errors"]))
             {
                 if (Convert.ToInt32(Config["errors"]) < 1)
                 {
@@ -264,7 +264,7 @@ namespace SiteStatus
                     errors = Convert.ToInt32(Config["errors"]);
                 }
             }
-            if (IsIntText(Config["interval"]))
+            if (isInt(Config["interval"]))
             {
                 if (Convert.ToInt32(Config["interval"]) < 1)
                 {
@@ -275,7 +275,7 @@ namespace SiteStatus
                     interval = Convert.ToInt32(Config["interval"]);
                 }
             }
-            if (IsIntText(Config["timeout"]))
+            if (isInt(Config["timeout"]))
             {
                 if (Convert.ToInt32(Config["timeout"]) < 1)
                 {
@@ -286,7 +286,7 @@ namespace SiteStatus
                     timeout = Convert.ToInt32(Config["timeout"]);
                 }
             }
-            if (IsIntText(Config["sendMailInterval"]))
+            if (isInt(Config["sendMailInterval"]))
             {
                 if (Convert.ToInt32(Config["sendMailInterval"]) < 1)
                 {
@@ -303,7 +303,7 @@ namespace SiteStatus
             }
             // A non-integer value is rewritten to "0" in Config, and the static field is then taken
             // from it. An integer other than 0 or 1 leaves both Config and the field unchanged.
-            if (string.IsNullOrEmpty(Config["sendErrorMsg"]) || !IsIntText(Config["sendErrorMsg"]))
+            if (string.IsNullOrEmpty(Config["sendErrorMsg"]) || !isInt(Config["sendErrorMsg"]))
             {
                 Config["sendErrorMsg"] = "0";
             }
@@ -311,7 +311,7 @@ namespace SiteStatus
             {
                 sendErrorMsg = Convert.ToInt32(Config["sendErrorMsg"]);
             }
-            if (string.IsNullOrEmpty(Config["sendRecoverMsg"]) || !IsIntText(Config["sendRecoverMsg"]))
+            if (string.IsNullOrEmpty(Config["sendRecoverMsg"]) || !isInt(Config["sendRecoverMsg"]))
             {
                 Config["sendRecoverMsg"] = "0";
             }
@@ -319,7 +319,7 @@ namespace SiteStatus
             {
                 sendRecoverMsg = Convert.ToInt32(Config["sendRecoverMsg"]);
             }
-            if (string.IsNullOrEmpty(Config["sendRecoverMsg2"]) || !IsIntText(Config["sendRecoverMsg2"]))
+            if (string.IsNullOrEmpty(Config["sendRecoverMsg2"]) || !isInt(Config["sendRecoverMsg2"]))
             {
                 Config["sendRecoverMsg2"] = "0";
             }

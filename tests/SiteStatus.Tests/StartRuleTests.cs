@@ -81,11 +81,11 @@ namespace SiteStatus.Tests
         }
 
         [Fact]
-        public void TimeTimeLeavesZeroPartsOutOrGivesWholeMinutesOrHours()
+        public void TimeSpanTextLeavesZeroPartsOutOrGivesWholeMinutesOrHours()
         {
-            Assert.Equal("1天5分3秒", SiteStatus.Time_Time("2026-01-01 00:00:00", "2026-01-02 00:05:03", 0));
-            Assert.Equal("150", SiteStatus.Time_Time("2026-01-01 00:00:00", "2026-01-01 02:30:59", 3));
-            Assert.Equal("2", SiteStatus.Time_Time("2026-01-01 00:00:00", "2026-01-01 02:30:59", 7));
+            Assert.Equal("1天5分3秒", SiteStatus.GetTimeSpanText("2026-01-01 00:00:00", "2026-01-02 00:05:03", 0));
+            Assert.Equal("150", SiteStatus.GetTimeSpanText("2026-01-01 00:00:00", "2026-01-01 02:30:59", 3));
+            Assert.Equal("2", SiteStatus.GetTimeSpanText("2026-01-01 00:00:00", "2026-01-01 02:30:59", 7));
         }
     }
 }
