@@ -25,15 +25,15 @@ namespace SiteStatus
             // matters: app_err is built from AppPath, so AppPath must be assigned first.
             mailhtml = "";
             identifier = "未设置";
-            AppPath = (string)GetAppBaseDirectory();
+            AppPath = GetAppBaseDirectory();
             // This is plain string concatenation, not Path.Combine, so the leading backslash is
             // required. For example, "C:\svc" plus "\error.txt" gives "C:\svc\error.txt".
-            app_err = (string)ConcatPaths(AppPath, "\\error.txt");
+            app_err = AppPath + "\\error.txt";
             // The template is loaded once here, while the type is initialising. An exception
             // thrown inside it would surface as TypeInitializationException on first use of the
             // class.
             Strmailhtml = BuildMailHtml();
-            Connections = null;
+            ConfigLines = null;
             // Starts empty; the default fields below are the values used until the configuration
             // is read.
             Config = new Dictionary<string, string>();
@@ -111,7 +111,7 @@ namespace SiteStatus
         {
             return ((Exception)a).Message;
         }
-        internal static object GetAppBaseDirectory()
+        internal static string GetAppBaseDirectory()
         {
             // The folder of SiteStatus.exe itself, not the host's: under a service host such as
             // mono-service, Application.StartupPath and the AppDomain's base folder are the host's.
@@ -352,7 +352,7 @@ namespace SiteStatus
         {
             return string.Concat((string)a, (string)b, (string)c);
         }
-        internal static object ReadTextFile(object a)
+        internal static string ReadTextFile(object a)
         {
             return File.ReadAllText((string)a);
         }
@@ -439,10 +439,6 @@ namespace SiteStatus
         internal static void SetMailFrom(object a, object b)
         {
             ((MailMessage)a).From = (MailAddress)b;
-        }
-        internal static bool SendMailSimple(object a)
-        {
-            return mail((string)a);
         }
         internal static object GetMailTo(object a)
         {

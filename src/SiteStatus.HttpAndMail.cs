@@ -18,19 +18,19 @@ namespace SiteStatus
     public partial class SiteStatus : ServiceBase
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string CheckSite(object url, out bool isNormal)
+        private static string CheckSite(string url, out bool isNormal)
         {
             Uri uri = null;
             string result = null;
             HttpWebRequest request;
             HttpWebResponse response;
-            if (((string)url).IndexOf("//") < 0)
+            if (url.IndexOf("//") < 0)
             {
                 uri = new Uri("http://" + url);
             }
             else
             {
-                uri = new Uri((string)url);
+                uri = new Uri(url);
             }
             result = "";
             isNormal = false;
@@ -152,11 +152,11 @@ namespace SiteStatus
                         return;
                     }
 
-                    MailMessage smg = new MailMessage();
+                    MailMessage message = new MailMessage();
 
                     Encoding encoding = Encoding.GetEncoding("utf-8");
 
-                    smg.From = new MailAddress(Config["smtpEmail"].Split('|')[0], "", encoding);
+                    message.From = new MailAddress(Config["smtpEmail"].Split('|')[0], "", encoding);
 
                     int count = 0;
                     // Recipients are separated by '|'. Entries that fail the address check are
@@ -165,9 +165,9 @@ namespace SiteStatus
                     for (int index = 0; index < addresses.Length; index++)
                     {
                         string address = addresses[index];
-                        if (mail(address))
+                        if (isEmail(address))
                         {
-                            smg.To.Add(address);
+                            message.To.Add(address);
                             count++;
                         }
                     }
@@ -177,17 +177,17 @@ namespace SiteStatus
                         return;
                     }
 
-                    smg.Subject = subject.ToString();
+                    message.Subject = subject;
 
-                    smg.IsBodyHtml = true;
+                    message.IsBodyHtml = true;
 
-                    smg.Body = html;
+                    message.Body = html;
 
-                    smg.Priority = MailPriority.Normal;
+                    message.Priority = MailPriority.Normal;
 
-                    smg.BodyEncoding = encoding;
+                    message.BodyEncoding = encoding;
 
-                    smg.SubjectEncoding = encoding;
+                    message.SubjectEncoding = encoding;
 
                     SmtpClient smtp = new SmtpClient();
 
@@ -207,10 +207,10 @@ namespace SiteStatus
                     smtp.Timeout = 6000;
 
                     // Both are disposed once the mail has been sent or has failed.
-                    using (smg)
+                    using (message)
                     using (smtp)
                     {
-                        smtp.Send(smg);
+                        smtp.Send(message);
                     }
                 }
             }
@@ -240,7 +240,7 @@ namespace SiteStatus
         /// 判断输入的字符串是否是一个合法的Email地址   
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool mail(string str)
+        public static bool isEmail(string str)
         {
             if (isNull(str)) return false;
             // Requires alphanumeric runs optionally joined by '_', '|', '.', '-' or '+', an
@@ -269,9 +269,9 @@ namespace SiteStatus
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string GetHostFromUrl(object url)
+        private static string GetHostFromUrl(string url)
         {
-            string result = (string)url;
+            string result = url;
             if (result.IndexOf("//") != -1)
             {
                 result = result.Remove(0, result.IndexOf("//") + 2);

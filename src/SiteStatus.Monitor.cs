@@ -108,13 +108,13 @@ namespace SiteStatus
         /// 检查网站
         /// </summary>
         /// <param name="url">域名</param>
-        private static void RecordSiteIssue(object url)
+        private static void RecordSiteIssue(string url)
         {
-            bool b = false;
+            bool isNormal = false;
             // The "bool" file marks an outage in progress. Its creation time is the outage start,
             // and its last write time is the last alert mail. errors.txt counts consecutive
             // failures before that.
-            string logname; string sitePath; string log; string filePath; string fileName; string bool_path; string tag; string errMsg; string errorcount;
+            string logname; string sitePath; string log; string filePath; string outageLog; string bool_path; string tag; string errMsg; string errorcount;
             logname = GetHostFromUrl(url);
             sitePath = AppPath + "\\" + logname + "\\";
             filePath = sitePath + "\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\";
@@ -131,20 +131,20 @@ namespace SiteStatus
             }
             catch (Exception ee)
             {
-                AppendTextFile(app_err, FormatLogEntry("软件异常001:为网站 " + url + " 创建文件夹时失败。" + GetExceptionMessage(ee).ToString()));
+                AppendTextFile(app_err, FormatLogEntry("软件异常001:为网站 " + url + " 创建文件夹时失败。" + ee.Message));
                 return;
             }
-            fileName = filePath + "/异常记录.txt";
+            outageLog = filePath + "/异常记录.txt";
             bool_path = sitePath + "\\bool";
             log = filePath + "/监控记录.txt";
             errorcount = sitePath + "\\errors.txt";
 
-            tag = CheckSite(url, out b);
+            tag = CheckSite(url, out isNormal);
             AppendTextFile(log, tag);
 
             // This is the failure path. The alert-repeat block and the counter block are
             // exclusive, because the first one never deletes the bool file.
-            if (!b)
+            if (!isNormal)
             {
                 // These times are read before any write to the bool file. The interval check and
                 // the duration text depend on the file's old timestamps.
@@ -158,14 +158,14 @@ namespace SiteStatus
 
                 if (File.Exists(bool_path))
                 {
-                    int a = ToInt(GetTimeSpanText(lastTime, time, 3));
+                    int minutes = ToInt(GetTimeSpanText(lastTime, time, 3));
                     // Repeat mail is sent only once sendMailInterval minutes have passed since the
                     // bool file was last written.
-                    if (a >= sendMailInterval)
+                    if (minutes >= sendMailInterval)
                     {
                         try
                         {
-                            AppendTextFile(fileName, tag);
+                            AppendTextFile(outageLog, tag);
                             // Equality holds only when ReadOnly is the sole attribute set.
                             if (File.GetAttributes(bool_path) == FileAttributes.ReadOnly)
                             {
@@ -178,7 +178,7 @@ namespace SiteStatus
                         }
                         catch (Exception ex)
                         {
-                            AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常6:" + GetExceptionMessage(ex).ToString()));
+                            AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常6:" + ex.Message));
                         }
 
                         if (sendErrorMsg == 1)
@@ -189,7 +189,7 @@ namespace SiteStatus
                             }
                             catch (Exception ex)
                             {
-                                AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常1:" + GetExceptionMessage(ex).ToString()));
+                                AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常1:" + ex.Message));
                             }
                         }
                     }
@@ -205,13 +205,13 @@ namespace SiteStatus
                     }
                     else
                     {
-                        string time1 = (string)ReadTextFile(errorcount);
-                        if (isInt(time1))
+                        string count = ReadTextFile(errorcount);
+                        if (isInt(count))
                         {
                             // Content that is not an integer leaves the counter unchanged.
-                            if (ToShort(time1) < errors)
+                            if (ToShort(count) < errors)
                             {
-                                WriteTextFile(errorcount, (ToShort(time1) + 1).ToString());
+                                WriteTextFile(errorcount, (ToShort(count) + 1).ToString());
                             }
                             else
                             {
@@ -231,7 +231,7 @@ namespace SiteStatus
 
                                 try
                                 {
-                                    AppendTextFile(fileName, tag);
+                                    AppendTextFile(outageLog, tag);
 
                                     // Storing the tag here makes it available as the last-error
                                     // text in the recovery mail.
@@ -240,7 +240,7 @@ namespace SiteStatus
                                 }
                                 catch (Exception ex)
                                 {
-                                    AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常8:" + GetExceptionMessage(ex).ToString()));
+                                    AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常8:" + ex.Message));
                                 }
                             }
                         }
@@ -265,7 +265,7 @@ namespace SiteStatus
             string nowTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             string beginTime = GetFileCreationTime(bool_path).ToString("yyyy-MM-dd HH:mm:ss");
             string recoverMsg = FormatLogEntry(beginTime + " 监测到的 " + url + " 异常已消除\r\n本次异常持续了 " + GetTimeSpanText(beginTime, nowTime, 0));
-            string lastError = (string)ReadTextFile(bool_path);
+            string lastError = ReadTextFile(bool_path);
             lastError = recoverMsg + "\r\n异常消除前，监测到的最后一次异常状态如下：\r\n" + lastError;
 
             try
@@ -280,12 +280,12 @@ namespace SiteStatus
             }
             catch (Exception ex)
             {
-                AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常3:" + GetExceptionMessage(ex).ToString()));
+                AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常3:" + ex.Message));
             }
 
             try
             {
-                AppendTextFile(fileName, recoverMsg + "----------------------------------------------------------------------------------------------------------------------\r\n");
+                AppendTextFile(outageLog, recoverMsg + "----------------------------------------------------------------------------------------------------------------------\r\n");
                 if (File.GetAttributes(bool_path) == FileAttributes.ReadOnly)
                 {
                     File.SetAttributes(bool_path, FileAttributes.Normal);
@@ -296,7 +296,7 @@ namespace SiteStatus
             }
             catch (Exception ey)
             {
-                AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常9:" + GetExceptionMessage(ey).ToString()));
+                AppendTextFile(app_err, FormatLogEntry("监测网站 " + url + "|时出现软件异常9:" + ey.Message));
                 return;
             }
         }

@@ -16,7 +16,7 @@ namespace SiteStatus
         public static string AppPath;
         public static string app_err;
         public static string Strmailhtml;
-        public static string[] Connections;
+        public static string[] ConfigLines;
         public static Dictionary<string, string> Config;
         public static int interval;
         public static int sendErrorMsg;
@@ -173,14 +173,13 @@ namespace SiteStatus
         }
         static void LoadConfig()
         {
-            Connections = File.ReadAllLines(AppPath + "\\config.ini");
-            string[] c = Connections;
+            ConfigLines = File.ReadAllLines(AppPath + "\\config.ini");
             int j = 0;
-            while (j < c.Length)
+            while (j < ConfigLines.Length)
             {
-                string m = c[j];
+                string line = ConfigLines[j];
                 // Blank lines, '#' comments and lines without '=' are skipped.
-                if (string.IsNullOrEmpty(m) || m.StartsWith("#") || m.IndexOf("=") == -1)
+                if (string.IsNullOrEmpty(line) || line.StartsWith("#") || line.IndexOf("=") == -1)
                 {
                     j++;
                     continue;
@@ -188,7 +187,7 @@ namespace SiteStatus
                 // Everything after the first '=' is the value, so "a=b=c" stores "b=c". Config.Add
                 // throws on a key that appears twice, and Config must already be constructed before
                 // this runs.
-                Config.Add(m.Split('=')[0].Trim(), m.Substring(m.IndexOf("=") + 1).Trim());
+                Config.Add(line.Split('=')[0].Trim(), line.Substring(line.IndexOf("=") + 1).Trim());
                 j++;
             }
             // Defaults below are added only for missing keys; keys that are present but empty are
